@@ -292,7 +292,7 @@ namespace CyreTo.JCamNet
                 FastSyncCleanUp( );
             }
 
-            SendMessage(saveToDisk ? ServerMessage.SET_PARAMETERS_TO_FILE_PACKET_TYPE : ServerMessage.SET_PARAMETERS_TEMPORARY_PACKET_TYPE, Encoding.ASCII.GetBytes(contents));
+            SendMessage(saveToDisk ? ServerMessage.PARAMETERS_SAVE_PACKET_TYPE : ServerMessage.PARAMETERS_SEND_PACKET_TYPE, Encoding.ASCII.GetBytes(contents));
             int packetType = input.ReadInt32();
             int restCount = input.ReadInt32();
 
@@ -317,7 +317,7 @@ namespace CyreTo.JCamNet
 
                     // The detailed error strings are thrown only for the failure type. For other
                     // reply types they are read and discarded.
-                    if (packetType == (int)ServerMessage.UNKNOWN_FAILURE_PACKET_TYPE)
+                    if (packetType == (int)ServerMessage.OPERATION_FAILURE)
                     {
                         // Throw exception with user-friendly message for parameter verification errors.
                         throw new ScannerOperationException(string.Join("\n", errorStrings.ToArray()));
@@ -325,7 +325,7 @@ namespace CyreTo.JCamNet
                 }
             }
 
-            if (packetType == (int)ServerMessage.UNKNOWN_FAILURE_PACKET_TYPE)
+            if (packetType == (int)ServerMessage.OPERATION_FAILURE)
             {
                  throw new ScannerOperationException("Unknown failure when attempting to set scanner parameters");
             }
@@ -784,7 +784,7 @@ namespace CyreTo.JCamNet
                 case (int)ServerMessage.SCAN_PACKET_TYPE:
                     return new RawScan(new NetworkBinaryReader(new MemoryStream(ReadPayload(input, size))));
 
-                case (int)ServerMessage.UNKNOWN_FAILURE_PACKET_TYPE:
+                case (int)ServerMessage.OPERATION_FAILURE:
                     throw new ScannerOperationException("Unknown failure");
 
                 default:
@@ -838,7 +838,7 @@ namespace CyreTo.JCamNet
                 case (int)ServerMessage.IMAGE_PACKET_TYPE:
                     return new ScannerImage(new NetworkBinaryReader(new MemoryStream(ReadPayload(input, size))));
 
-                case (int)ServerMessage.UNKNOWN_FAILURE_PACKET_TYPE:
+                case (int)ServerMessage.OPERATION_FAILURE:
                     throw new ScannerOperationException("Unknown failure");
 
                 default:
@@ -1115,7 +1115,7 @@ namespace CyreTo.JCamNet
                     
                     return prof;
 
-                case (int)ServerMessage.UNKNOWN_FAILURE_PACKET_TYPE:
+                case (int)ServerMessage.OPERATION_FAILURE:
                     throw new ScannerOperationException("Unknown failure");
 
                 default:
@@ -1627,7 +1627,7 @@ namespace CyreTo.JCamNet
             SendMessage(ServerMessage.GET_ENCODER_PULSE_INTERVAL_PACKET_TYPE);
             int packetType = input.ReadInt32(); // Packet Type
             // This reply has no size field. The double follows the type directly.
-            if (packetType != (uint)ServerMessage.GET_ENCODER_PULSE_INTERVAL_RETURN_PACKET_TYPE)
+            if (packetType != (uint)ServerMessage.ENCODER_PULSE_INTERVAL_PACKET_TYPE)
             {
                 throw new ScannerCommunicationException("Scanner returned incorrect packet type in GetEncoderPulseInterval()");
             }
@@ -1637,7 +1637,7 @@ namespace CyreTo.JCamNet
 
         private void UpdateFirmware(byte[] firmware, uint version)
         {
-            packetBuilder.Write((int)ServerMessage.UPDATE_FIRMWARE_PACKET_TYPE);
+            packetBuilder.Write((int)ServerMessage.UPDATE_SERVER_PACKET_TYPE);
             // Servers from version 577 onward expect a 4-byte trailer after the image, so the
             // declared length includes it.
             if (version >= 577)

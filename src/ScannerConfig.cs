@@ -44,11 +44,21 @@ namespace CyreTo.JCamNet
                     udpBroadcast = new LocalUdpClient();
                     // Connecting fixes the destination, so each Send through this client needs no
                     // endpoint and goes to the broadcast address on IPCONFIG_PORT.
-                    udpBroadcast.Connect(new IPEndPoint(IPAddress.Broadcast, Constants.IPCONFIG_PORT));
+                    udpBroadcast.Connect(new IPEndPoint(BroadcastAddress, Constants.IPCONFIG_PORT));
                 }
                 return udpBroadcast;
             }
             set { udpBroadcast = value; }
+        }
+
+        /// <summary>IPAddress.Broadcast, unless JCAMNET_BROADCAST_ADDRESS names another address.</summary>
+        private static IPAddress BroadcastAddress
+        {
+            get
+            {
+                string address = Environment.GetEnvironmentVariable("JCAMNET_BROADCAST_ADDRESS");
+                return address == null ? IPAddress.Broadcast : IPAddress.Parse(address);
+            }
         }
 
         /// <summary>udp client listening on any address and range of ports for packets on broadcast.</summary>
@@ -107,7 +117,7 @@ namespace CyreTo.JCamNet
             // Binding to the chosen address with port 0 happens before Connect, so broadcasts
             // carry that address as their source.
             udpBroadcast.Client().Bind(new IPEndPoint(scannerNetworkIpAddress, 0));
-            udpBroadcast.Connect(new IPEndPoint(IPAddress.Broadcast, Constants.IPCONFIG_PORT));
+            udpBroadcast.Connect(new IPEndPoint(BroadcastAddress, Constants.IPCONFIG_PORT));
             udpReceiver = new LocalUdpClient();
             udpReceiver.EnableBroadcast(true);
             // Same 1000 ms timeout as the lazy receiver; FindScanners depends on it to end its

@@ -2023,15 +2023,28 @@ namespace CyreTo.JCamNet
 
         public static void InitializePerformanceCounters( )
         {
+            if (PerformanceCounterCategory.Exists(PerfCounterCategoryName)) return;
+            // Each average counter is followed directly by its base.
+            CounterCreationDataCollection counters = new CounterCreationDataCollection
+            {
+                new CounterCreationData(ProfilesPerSecondCounterName, "", PerformanceCounterType.RateOfCountsPerSecond32),
+                new CounterCreationData(PointsPerSecondCounterName, "", PerformanceCounterType.RateOfCountsPerSecond32),
+                new CounterCreationData(ExposureCounterName, "", PerformanceCounterType.AverageCount64),
+                new CounterCreationData(ExposureCounterBaseName, "", PerformanceCounterType.AverageBase),
+                new CounterCreationData(BatchSizeCounterName, "", PerformanceCounterType.AverageCount64),
+                new CounterCreationData(BatchSizeCounterBaseName, "", PerformanceCounterType.AverageBase)
+            };
+            PerformanceCounterCategory.Create(PerfCounterCategoryName, "", PerformanceCounterCategoryType.SingleInstance, counters);
         }
 
         /// <summary>
-        /// Performance counters are not used; always returns null.
+        /// Returns a writable counter of the scanner category, or null when the category does not exist.
         /// </summary>
         /// <param name="name">The name of the counter.</param>
         private PerformanceCounter TryGetPerformanceCounter( string name )
         {
-            return null;
+            if (!PerformanceCounterCategory.Exists(PerfCounterCategoryName)) return null;
+            return new PerformanceCounter(PerfCounterCategoryName, name, false);
         }
 
         /// <summary>

@@ -99,9 +99,9 @@ namespace ScannerStandIn
         {
             lock (sync)
             {
-                Stopped = true;
                 pulseRun++;
                 listener.Stop();
+                Stopped = true;
                 foreach (TcpClient client in clients) client.Close();
             }
         }

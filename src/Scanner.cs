@@ -662,8 +662,8 @@ namespace CyreTo.JCamNet
             {
                 throw new ScannerCommunicationException("Scanner returned an invalid calibration count in GetOldCalibrationValues()");
             }
-            // Dates are parsed with a fixed en-US culture and format. A date that does not parse
-            // leaves the default DateTime value. The numbers are parsed with the current culture.
+            // Dates and numbers are parsed with a fixed en-US culture, dates in a fixed format. A date
+            // that does not parse leaves the default DateTime value.
             var ci = new System.Globalization.CultureInfo("en-US");
             List<OldCalibrationValue> oldCalibrations = new List<OldCalibrationValue>();
             for (int i = 0; i < numOldCalibrations; i++)
@@ -671,9 +671,9 @@ namespace CyreTo.JCamNet
                 OldCalibrationValue oldCalibration = new OldCalibrationValue();
                 // Each value arrives as a length-prefixed string read by
                 // NetworkBinaryReader.ReadString.
-                oldCalibration.x = double.Parse(input.ReadString( ));
-                oldCalibration.y = double.Parse(input.ReadString( ));
-                oldCalibration.roll = double.Parse(input.ReadString( ));
+                oldCalibration.x = double.Parse(input.ReadString( ), ci);
+                oldCalibration.y = double.Parse(input.ReadString( ), ci);
+                oldCalibration.roll = double.Parse(input.ReadString( ), ci);
                 DateTime setDate;
                 string str = input.ReadString( );
                 if (DateTime.TryParseExact(str, "MMMM dd yyyy hh:mm tt", ci, System.Globalization.DateTimeStyles.None, out setDate))
@@ -700,9 +700,10 @@ namespace CyreTo.JCamNet
                 FastSyncCleanUp( );
             }
 
-            // The values are formatted with the current culture, and the date is written as local
-            // time using the "f" pattern. A reader on another culture may parse them differently.
-            string[] parameters = { xOffset.ToString( ), yOffset.ToString( ), roll.ToString( ), DateTime.Now.ToString("f") };
+            // The values are formatted with the en-US culture, and the date is written as local
+            // time using its "f" pattern.
+            var ci = new System.Globalization.CultureInfo("en-US");
+            string[] parameters = { xOffset.ToString(ci), yOffset.ToString(ci), roll.ToString(ci), DateTime.Now.ToString("f", ci) };
             // The position message carries only the laser index. The strings follow in a separate
             // write with no header of their own.
             SendMessage(ServerMessage.SET_POSITION_CALIBRATION_N_PACKET_TYPE, (uint)laserIndex);
@@ -1216,27 +1217,28 @@ namespace CyreTo.JCamNet
             windowLeft = (double)input.ReadInt32() / (double)1000;
             windowRight = (double)input.ReadInt32() / (double)1000;
 
+            var ci = new System.Globalization.CultureInfo("en-US");
             CalibrationParameters c = new CalibrationParameters
                 {
-                    ScannerXOffset = double.Parse(param[0]), 
-                    ScannerYOffset = double.Parse(param[1]), 
-                    ScannerRoll = double.Parse(param[2]), 
-                    ScannerRollCos = Math.Cos((Math.PI / 180.0) * double.Parse(param[2])), 
-                    ScannerRollSin = Math.Sin((Math.PI / 180.0) * double.Parse(param[2])),
-                    a = double.Parse(param[3]),
-                    b = double.Parse(param[4]),
-                    c = double.Parse(param[5]),
-                    d = double.Parse(param[6]),
-                    e = double.Parse(param[7]),
-                    f = double.Parse(param[8]),
-                    g = double.Parse(param[9]),
-                    h = double.Parse(param[10]),
-                    FirstOrderDistortionFactor = double.Parse(param[11]),
-                    SecondOrderDistortionFactor = double.Parse(param[12]),
-                    ThirdOrderDistortionFactor = double.Parse(param[13]),
-                    FourthOrderDistortionFactor = double.Parse(param[14]),
-                    LensCenterHorzPixel = double.Parse(param[15]),
-                    LensCenterVertPixel = double.Parse(param[16]),
+                    ScannerXOffset = double.Parse(param[0], ci), 
+                    ScannerYOffset = double.Parse(param[1], ci), 
+                    ScannerRoll = double.Parse(param[2], ci), 
+                    ScannerRollCos = Math.Cos((Math.PI / 180.0) * double.Parse(param[2], ci)), 
+                    ScannerRollSin = Math.Sin((Math.PI / 180.0) * double.Parse(param[2], ci)),
+                    a = double.Parse(param[3], ci),
+                    b = double.Parse(param[4], ci),
+                    c = double.Parse(param[5], ci),
+                    d = double.Parse(param[6], ci),
+                    e = double.Parse(param[7], ci),
+                    f = double.Parse(param[8], ci),
+                    g = double.Parse(param[9], ci),
+                    h = double.Parse(param[10], ci),
+                    FirstOrderDistortionFactor = double.Parse(param[11], ci),
+                    SecondOrderDistortionFactor = double.Parse(param[12], ci),
+                    ThirdOrderDistortionFactor = double.Parse(param[13], ci),
+                    FourthOrderDistortionFactor = double.Parse(param[14], ci),
+                    LensCenterHorzPixel = double.Parse(param[15], ci),
+                    LensCenterVertPixel = double.Parse(param[16], ci),
                     LaserUpStream = records,
                     ScaleFactor = scaleFactor,
                     WindowTop = windowTop,
@@ -1684,30 +1686,35 @@ namespace CyreTo.JCamNet
         /// </summary>
         protected void Dispose(bool disposing)
         {
-            if (disposing)
+            if (disposing && output != null)
             {
-                // DISCONNECT is sent before the streams are closed. A second Dispose call would
-                // reach SendMessage with the output stream already nulled.
-                SendMessage(ServerMessage.DISCONNECT);
-
-                if (output != null)
+                // DISCONNECT is sent before the streams are closed; they are closed even when it
+                // fails. A second Dispose call finds the output stream already nulled and does nothing.
+                try
                 {
-                    output.Close();
+                    SendMessage(ServerMessage.DISCONNECT);
                 }
-
-                if (input != null)
+                finally
                 {
-                    input.Close();
-                }
+                    if (output != null)
+                    {
+                        output.Close();
+                    }
 
-                if (tcpClient != null)
-                {
-                    tcpClient.Close();
-                }
+                    if (input != null)
+                    {
+                        input.Close();
+                    }
 
-                input = null;
-                output = null;
-                tcpClient = null;
+                    if (tcpClient != null)
+                    {
+                        tcpClient.Close();
+                    }
+
+                    input = null;
+                    output = null;
+                    tcpClient = null;
+                }
 
                 // Only this counter is disposed here; the other counter fields are left alone.
                 if (profilesPerSecondCounter != null) 
@@ -1827,30 +1834,39 @@ namespace CyreTo.JCamNet
             outstandingCalls = 0;
             indexProfiles = false;
 
-            // Status must be read first: js20plus, cableId and scaleFactor gate or feed the
-            // calibration and encoder reads that follow.
-            LoadStatus();
-            LoadCalibrationValues();
-
-            // A negative laser count would otherwise produce empty arrays without any error.
-            if (laserCount < 0)
+            // A failed status or calibration read closes the connection before the error escapes.
+            try
             {
-                throw new ScannerCommunicationException("Scanner returned an invalid laser count");
+                // Status must be read first: js20plus, cableId and scaleFactor gate or feed the
+                // calibration and encoder reads that follow.
+                LoadStatus();
+                LoadCalibrationValues();
+
+                // A negative laser count would otherwise produce empty arrays without any error.
+                if (laserCount < 0)
+                {
+                    throw new ScannerCommunicationException("Scanner returned an invalid laser count");
+                }
+
+                List<CalibrationParameters> parametersList = new List<CalibrationParameters>();
+                List<CalibrationPresets> presetsList = new List<CalibrationPresets>();
+                inchesPerPulse = GetEncoderPulseInterval();
+
+                for (int i = 0; i < laserCount; i++)
+                {
+                    CalibrationParameters laserParameters = GetCalibrationParameters(i);
+                    parametersList.Add(laserParameters);
+                    presetsList.Add(new CalibrationPresets(laserParameters));
+                }
+
+                calibrationParameters = parametersList.ToArray();
+                calibrationPresets = presetsList.ToArray();
             }
-
-            List<CalibrationParameters> parametersList = new List<CalibrationParameters>();
-            List<CalibrationPresets> presetsList = new List<CalibrationPresets>();
-            inchesPerPulse = GetEncoderPulseInterval();
-
-            for (int i = 0; i < laserCount; i++)
+            catch
             {
-                CalibrationParameters laserParameters = GetCalibrationParameters(i);
-                parametersList.Add(laserParameters);
-                presetsList.Add(new CalibrationPresets(laserParameters));
+                tcpClient.Close();
+                throw;
             }
-
-            calibrationParameters = parametersList.ToArray();
-            calibrationPresets = presetsList.ToArray();
         }
 
         private void LoadStatus()
@@ -2117,8 +2133,7 @@ namespace CyreTo.JCamNet
 
         /// <summary>
         /// Refreshes the window and direction from laser 0's calibration. ReadCalibrationParameters
-        /// has already stored the window in units; the further division by 1000 here therefore
-        /// replaces those fields with values 1000 times smaller.
+        /// has already stored the window in units.
         /// </summary>
         private void LoadCalibrationValues()
         {
@@ -2126,10 +2141,10 @@ namespace CyreTo.JCamNet
             
             // Populate class members with server and scanner attribute information.
             laserUpstream = (cps.LaserUpStream == 0) ? false : true;
-            windowTop = cps.WindowTop / 1000;
-            windowBottom = cps.WindowBottom / 1000;
-            windowLeft = cps.WindowLeft / 1000;
-            windowRight = cps.WindowRight / 1000;
+            windowTop = cps.WindowTop;
+            windowBottom = cps.WindowBottom;
+            windowLeft = cps.WindowLeft;
+            windowRight = cps.WindowRight;
         }
     }
 }

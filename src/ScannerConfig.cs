@@ -111,8 +111,10 @@ namespace CyreTo.JCamNet
         /// <param name="scannerNetworkIpAddress"></param>
         public static void SetScannerNetworkIpAddress(IPAddress scannerNetworkIpAddress)
         {
-            // New clients are made on every call, replacing any that the lazy getters already
-            // created.
+            // New clients are made on every call; any that the lazy getters or an earlier call
+            // created are closed first.
+            if (udpBroadcast != null) udpBroadcast.Client().Close();
+            if (udpReceiver != null) udpReceiver.Client().Close();
             udpBroadcast = new LocalUdpClient();
             // Binding to the chosen address with port 0 happens before Connect, so broadcasts
             // carry that address as their source.

@@ -25,7 +25,7 @@ namespace CyreTo.JCamNet
                 {
                     Bitmap bmp = new Bitmap(1, 1, PixelFormat.Format8bppIndexed);
                     _palette = bmp.Palette;
-                    for (int i = 0; i < 255; i++)
+                    for (int i = 0; i < 256; i++)
                     {
                         _palette.Entries[i] = Color.FromArgb(i, i, i);
                     }
@@ -66,12 +66,20 @@ namespace CyreTo.JCamNet
 
         public Bitmap GetBitmap()
         {
-            IntPtr pDest = Marshal.AllocHGlobal(image.Length);
+            // Bitmap rows must start on four-byte boundaries, so each row is copied to a padded stride.
+            int stride = (width + 3) & ~3;
+            IntPtr pDest = Marshal.AllocHGlobal(stride * height);
             try
             {
-                Marshal.Copy(this.image, 0, pDest, image.Length);
-                return new Bitmap(new Bitmap( width, height, width, PixelFormat.Format8bppIndexed, pDest )
-                    {Palette = Palette});
+                for (int y = 0; y < height; y++)
+                {
+                    Marshal.Copy(this.image, y * width, pDest + (y * stride), width);
+                }
+                using (Bitmap raw = new Bitmap( width, height, stride, PixelFormat.Format8bppIndexed, pDest )
+                    {Palette = Palette})
+                {
+                    return new Bitmap(raw);
+                }
             }
             finally
             {

@@ -185,7 +185,7 @@ namespace ScannerStandIn
                 case OVERRIDE_SYNC: inchesPerPulse = a[1] / 10000.0; return null;
                 case SET_POSITION_N:
                     if (!orientations.ContainsKey(a[0])) orientations[a[0]] = new List<string[]>();
-                    DateTime date = DateTime.Parse(strings[3], CultureInfo.CurrentCulture);
+                    DateTime date = DateTime.Parse(strings[3], new CultureInfo("en-US"));
                     orientations[a[0]].Insert(0, new[] { strings[0], strings[1], strings[2],
                         date.ToString("MMMM dd yyyy hh:mm tt", new CultureInfo("en-US")) });
                     return null;
@@ -266,7 +266,7 @@ namespace ScannerStandIn
         private byte[] Calibration(int laser)
         {
             bool upstream = parameters.Split('\r', '\n').Any(line => line.Replace(" ", "") == "LaserUpstream=1");
-            string[] numbers = { "0", (laser * 0.5).ToString(CultureInfo.CurrentCulture), "0",
+            string[] numbers = { "0", (laser * 0.5).ToString(CultureInfo.InvariantCulture), "0",
                 "0.001", "0", "0", "0", "0.001", "0", "0", "0", "0", "0", "0", "0", "32", "24" };
             return Packet(CALIBRATION, w =>
             {

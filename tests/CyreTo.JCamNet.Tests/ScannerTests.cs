@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -99,6 +100,20 @@ namespace CyreTo.JCamNet.Tests
             Assert.Equal(new[] { 0.75, -0.5, 2.5 }, new[] { values[0].x, values[0].y, values[0].roll });
             Assert.Equal(DateTime.Now.Date, values[0].date.Date);
             Assert.Empty(scanner.GetOldCalibrationValues(0, 5));
+
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                scanner.SetOrientation(1, 0.5, -0.25, 1.5);
+                values = scanner.GetOldCalibrationValues(1, 1);
+                Assert.Equal(new[] { 0.5, -0.25, 1.5 }, new[] { values[0].x, values[0].y, values[0].roll });
+                Assert.Equal(DateTime.Now.Date, values[0].date.Date);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]
@@ -159,6 +174,17 @@ namespace CyreTo.JCamNet.Tests
                 Assert.Equal(image.Width, bitmap.Width);
                 Assert.Equal(Color.FromArgb(255, 255, 255).ToArgb(), bitmap.GetPixel(0, bright).ToArgb());
                 Assert.Equal(Color.FromArgb(0, 0, 0).ToArgb(), bitmap.GetPixel(0, dark).ToArgb());
+            }
+
+            var packet = new MemoryStream();
+            var writer = new BinaryWriter(packet);
+            foreach (int value in new[] { 3, 0, 0, 3, 2 }) writer.Write(value);
+            writer.Write(new byte[] { 0, 128, 255, 255, 128, 0 });
+            packet.Position = 0;
+            using (Bitmap bitmap = new ScannerImage(new BinaryReader(packet)).GetBitmap())
+            {
+                Assert.Equal(Color.FromArgb(128, 128, 128).ToArgb(), bitmap.GetPixel(1, 1).ToArgb());
+                Assert.Equal(Color.FromArgb(255, 255, 255).ToArgb(), bitmap.GetPixel(0, 1).ToArgb());
             }
         }
 

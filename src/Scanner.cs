@@ -669,11 +669,11 @@ namespace CyreTo.JCamNet
             for (int i = 0; i < numOldCalibrations; i++)
             {
                 OldCalibrationValue oldCalibration = new OldCalibrationValue();
-                // Each value arrives as a length-prefixed string read by
-                // NetworkBinaryReader.ReadString.
-                oldCalibration.x = double.Parse(input.ReadString( ), ci);
-                oldCalibration.y = double.Parse(input.ReadString( ), ci);
-                oldCalibration.roll = double.Parse(input.ReadString( ), ci);
+                // Each value arrives as a length-prefixed string, which
+                // NetworkBinaryReader.ReadDouble parses with the en-US culture.
+                oldCalibration.x = input.ReadDouble( );
+                oldCalibration.y = input.ReadDouble( );
+                oldCalibration.roll = input.ReadDouble( );
                 DateTime setDate;
                 string str = input.ReadString( );
                 if (DateTime.TryParseExact(str, "MMMM dd yyyy hh:mm tt", ci, System.Globalization.DateTimeStyles.None, out setDate))

@@ -38,11 +38,11 @@ namespace CyreTo.JCamNet
 
         internal byte[] GetBytes()
         {
-            byte[] packetBuffer = new byte[538];
+            byte[] packetBuffer = new byte[Constants.CONFIG_PACKET_SIZE];
             BinaryWriter writer = new BinaryWriter(new MemoryStream(packetBuffer));
 
-            writer.Write(2720247423u);
-            writer.Write((byte)2);
+            writer.Write(Constants.IPSETUP_MAGIC);
+            writer.Write((byte)PacketType.Config);
             writer.Write((byte)idType);
             writer.Write(idNumber);
             writer.Write((byte)ipMode);

@@ -23,7 +23,7 @@ namespace CyreTo.JCamNet
             uint commandHeader = reader.ReadUInt32();
             var packetType = (PacketType)reader.ReadByte();
 
-            if (commandHeader != 2720247423u || packetType != PacketType.Response)
+            if (commandHeader != Constants.IPSETUP_MAGIC || packetType != PacketType.Response)
             {
                 throw new InvalidDataException("Invalid packet received");
             }
@@ -36,7 +36,7 @@ namespace CyreTo.JCamNet
             status = reader.ReadByte();
             build = reader.ReadUInt32();
 
-            byte[] optionsBytes = reader.ReadBytes(512);
+            byte[] optionsBytes = reader.ReadBytes(Constants.OPTIONS_SIZE);
             int optionsLength = Array.FindIndex(optionsBytes, b => b == 0);
             options = new string(Encoding.ASCII.GetChars(optionsBytes, 0, optionsLength < 0 ? optionsBytes.Length : optionsLength));
         }

@@ -34,8 +34,8 @@ namespace CyreTo.JCamNet
             byte[] packetBuffer = new byte[538];
             BinaryWriter writer = new BinaryWriter(new MemoryStream(packetBuffer));
 
-            writer.Write(2720247423u);
-            writer.Write((byte)0);
+            writer.Write(Constants.IPSETUP_MAGIC);
+            writer.Write((byte)PacketType.Query);
             writer.Write((byte)queryType);
             writer.Write(serialNumberOrCableId);
             writer.Write(responsePort);

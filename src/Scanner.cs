@@ -1646,7 +1646,7 @@ namespace CyreTo.JCamNet
             {
                 packetBuilder.Write(firmware.Length + 4);
                 packetBuilder.Write(firmware);
-                packetBuilder.Write(0xdeadbeef);
+                packetBuilder.Write(Constants.FIRMWARE_MAGIC);
             }
             else
             {
@@ -1805,7 +1805,7 @@ namespace CyreTo.JCamNet
 
             tcpClient = new TcpClient();
             // Connects synchronously on a fixed port. A SocketException escapes the constructor.
-            tcpClient.Connect(ipAddress, 24334);
+            tcpClient.Connect(ipAddress, Constants.COMMUNICATION_SERVER_PORT);
             tcpClient.NoDelay = true;
             tcpClient.SendTimeout = 3000;
             tcpClient.ReceiveTimeout = 3000;

@@ -231,7 +231,7 @@ namespace CyreTo.JCamNet
             catch (System.Net.Sockets.SocketException ex)
             {
                 // This is here because we are relying on the recieve timeout to poll for the response, not waiting.
-                if (ex.ErrorCode != 10060) // WSATIMEDOUT
+                if (ex.ErrorCode != (int)SocketError.TimedOut)
                     throw;
             }
         }

@@ -24,16 +24,14 @@ namespace CyreTo.JCamNet
         {
             CultureInfo ci = new CultureInfo("en-US", false);
             string doubleString = this.ReadString();
-            double value = double.Parse(doubleString, NumberStyles.Float , ci.NumberFormat);
-            return value;
+            return double.Parse(doubleString, NumberStyles.Float, ci.NumberFormat);
         }
 
         public override float ReadSingle()
         {
             string floatString = this.ReadString();
             CultureInfo ci = new CultureInfo("en-US", false);
-            float value = float.Parse(floatString, ci.NumberFormat);
-            return value;
+            return float.Parse(floatString, ci.NumberFormat);
         }
 
         public override short ReadInt16()

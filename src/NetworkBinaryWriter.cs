@@ -20,14 +20,13 @@ namespace CyreTo.JCamNet
 
         public override void Write(double value)
         {
-            string doubleString = value.ToString("R", CultureInfo.CreateSpecificCulture("en-US"));
-            Write(doubleString);
+            Write(value.ToString("R", CultureInfo.CreateSpecificCulture("en-US")));
         }
 
         public override void Write(string value)
         {
             this.Write(value.Length);
-            base.Write(System.Text.Encoding.ASCII.GetBytes(value));
+            base.Write(Encoding.ASCII.GetBytes(value));
         }
 
         public override void Write(decimal value)

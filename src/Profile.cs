@@ -26,7 +26,7 @@ namespace CyreTo.JCamNet
             this.SendLocation = reader.ReadInt32();
             this.LaserOnTime = reader.ReadInt32() * 10;
             this.TimeInHead = reader.ReadInt32();
-            this.Inputs = (InputFlags)(reader.ReadInt32() & (int)0xE0);
+            this.Inputs = (InputFlags)(reader.ReadInt32() & 0xE0);
             this.Flags = (ScanFlags)reader.ReadInt32();
             this.LaserIndex = reader.ReadInt32();
             this.reserved2 = reader.ReadInt32();

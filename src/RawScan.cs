@@ -27,7 +27,7 @@ namespace CyreTo.JCamNet
             this.sendLocation = reader.ReadInt32();
             this.laserOnTime = reader.ReadInt32() * 10;
             this.timeInHead = reader.ReadInt32();
-            this.inputs = (InputFlags)(reader.ReadInt32() & (int)0xE0);
+            this.inputs = (InputFlags)(reader.ReadInt32() & 0xE0);
             this.flags = reader.ReadInt32();
             int reserved = reader.ReadInt32();
             int reserved2 = reader.ReadInt32();

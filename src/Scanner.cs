@@ -1099,8 +1099,7 @@ namespace CyreTo.JCamNet
             switch (packetType)
             {
                 case (int)ServerMessage.PROFILE_PACKET_TYPE:
-                    Profile prof = new Profile();
-                    prof = new Profile(new NetworkBinaryReader(new MemoryStream(ReadPayload(input, size))));
+                    Profile prof = new Profile(new NetworkBinaryReader(new MemoryStream(ReadPayload(input, size))));
                     // CalculateZTravel maintains the counts written to the encoder in local variable z,
                     // even when these counts roll over 32768.
                     CalculateZTravel(prof.Location);
@@ -1212,10 +1211,10 @@ namespace CyreTo.JCamNet
             // Every calibration read overwrites the instance-wide laser count and window fields,
             // so the last reply read determines them.
             laserCount = input.ReadInt32();
-            windowTop = (double)input.ReadInt32() / (double)1000;
-            windowBottom = (double)input.ReadInt32() / (double)1000;
-            windowLeft = (double)input.ReadInt32() / (double)1000;
-            windowRight = (double)input.ReadInt32() / (double)1000;
+            windowTop = input.ReadInt32() / 1000.0;
+            windowBottom = input.ReadInt32() / 1000.0;
+            windowLeft = input.ReadInt32() / 1000.0;
+            windowRight = input.ReadInt32() / 1000.0;
 
             var ci = new System.Globalization.CultureInfo("en-US");
             CalibrationParameters c = new CalibrationParameters
@@ -2140,7 +2139,7 @@ namespace CyreTo.JCamNet
             CalibrationParameters cps = GetCalibrationParameters(0);
             
             // Populate class members with server and scanner attribute information.
-            laserUpstream = (cps.LaserUpStream == 0) ? false : true;
+            laserUpstream = cps.LaserUpStream != 0;
             windowTop = cps.WindowTop;
             windowBottom = cps.WindowBottom;
             windowLeft = cps.WindowLeft;

@@ -99,9 +99,7 @@ namespace CyreTo.JCamNet
             List<DiscoveryResponse> list = new List<DiscoveryResponse>();
             // list.Add is the callback, so every accepted reply is stored; a serial query adds at
             // most one because the loop stops after its first valid reply.
-            ScannerResponseDelegate firstOnly = list.Add;
-
-            FindScanners(id, firstOnly);
+            FindScanners(id, list.Add);
 
             return list;
         }

@@ -1,7 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using c = System.Drawing.Color;
+using System.Drawing;
 
 namespace CyreTo.JCamNet
 {
@@ -31,12 +31,12 @@ namespace CyreTo.JCamNet
         public double Brightness { get { return Math.Max(0, Math.Min(this.brightness, 1)); } }
         public double RawBrightness { get { return brightness; } }
 
-        public c GrayScale
+        public Color GrayScale
         {
             get
             {
                 byte level = (byte)(255.0 * Brightness);
-                return c.FromArgb(level, level, level);
+                return Color.FromArgb(level, level, level);
             }
         }
     }

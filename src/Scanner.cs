@@ -1185,7 +1185,7 @@ namespace CyreTo.JCamNet
                 FastSyncCleanUp( );
             }
 
-            int packetType, records, i;
+            int packetType, laserUpStream, i;
 
             if (readHeader)
             {
@@ -1198,7 +1198,7 @@ namespace CyreTo.JCamNet
             }
 
             // The calibration reply holds exactly 17 strings in a fixed order. After them come
-            // ints in this order: records (laser-upstream flag), laser count, and the four window
+            // ints in this order: the laser-upstream flag, laser count, and the four window
             // edges in thousandths.
             string[] param = new string[17];
 
@@ -1207,7 +1207,7 @@ namespace CyreTo.JCamNet
                 param[i] = input.ReadString();
             }
 
-            records = input.ReadInt32();
+            laserUpStream = input.ReadInt32();
             // Every calibration read overwrites the instance-wide laser count and window fields,
             // so the last reply read determines them.
             laserCount = input.ReadInt32();
@@ -1238,7 +1238,7 @@ namespace CyreTo.JCamNet
                     FourthOrderDistortionFactor = double.Parse(param[14], ci),
                     LensCenterHorzPixel = double.Parse(param[15], ci),
                     LensCenterVertPixel = double.Parse(param[16], ci),
-                    LaserUpStream = records,
+                    LaserUpStream = laserUpStream,
                     ScaleFactor = scaleFactor,
                     WindowTop = windowTop,
                     WindowBottom = windowBottom,
@@ -1246,7 +1246,7 @@ namespace CyreTo.JCamNet
                     WindowRight = windowRight
                 };
 
-            // Any nonzero records value marks the head as laser upstream.
+            // Any nonzero flag marks the head as laser upstream.
             laserUpstream = (c.LaserUpStream != 0);
 
             return c;
@@ -1885,9 +1885,9 @@ namespace CyreTo.JCamNet
 			    // The FPGA version packs the major number in the high byte and the minor in the
 			    // low byte of the low 16 bits. For example, 0x0203 gives 2.3. The short cast makes
 			    // values with the top bit set negative, so their major part comes out negative.
-			    short limitFw = (short)statusValues[9];
-			    int major = limitFw >> 8;
-			    int minor = limitFw & 0xFF;
+			    short packedFpgaVersion = (short)statusValues[9];
+			    int major = packedFpgaVersion >> 8;
+			    int minor = packedFpgaVersion & 0xFF;
 			    fpgaVersion = new Version(major, minor);
 		    }
 		    else
@@ -1899,9 +1899,9 @@ namespace CyreTo.JCamNet
 		    {
 			    // The server version packs the major number in the high 16 bits and the minor in
 			    // the low 16 bits. For example, 0x00050012 gives 5.18.
-			    int limitSr = (int)statusValues[11];
-			    int major = limitSr >> 16;
-			    int minor = limitSr & 0xFFFF;
+			    int packedServerVersion = (int)statusValues[11];
+			    int major = packedServerVersion >> 16;
+			    int minor = packedServerVersion & 0xFFFF;
 			    serverVersion = new Version(major, minor);
 		    }
 		    else

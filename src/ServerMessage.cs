@@ -171,9 +171,9 @@ namespace CyreTo.JCamNet
         /// </summary>
         FPGA_REG_32_WRITE_PACKET_TYPE,
         /// <summary>
-        /// Value 64 under the spelling FGPA; the remaining register codes take 65 to 67.
+        /// Value 64; the remaining register codes take 65 to 67.
         /// </summary>
-        FGPA_REG_16_READ_PACKET_TYPE,
+        FPGA_REG_16_READ_PACKET_TYPE,
         FPGA_REG_16_PACKET_TYPE,
         FPGA_REG_32_READ_PACKET_TYPE,
         FPGA_REG_32_PACKET_TYPE,

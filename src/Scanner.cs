@@ -1695,10 +1695,7 @@ namespace CyreTo.JCamNet
                 }
                 finally
                 {
-                    if (output != null)
-                    {
-                        output.Close();
-                    }
+                    output.Close();
 
                     if (input != null)
                     {
